@@ -1,4 +1,3 @@
-using System;
 using System.Reflection;
 using System.Windows;
 
@@ -31,7 +30,6 @@ namespace Wmv2vwmv
 		{
 			InitializeComponent();
 
-			// OKボタンは IsDefault と IsCancel を持つため、クリック・Enter・Esc のいずれでも閉じる
 			this.VersionText.Text = string.Format( "バージョン {0}", Assembly.GetEntryAssembly().GetName().Version ) ;
 		}
 

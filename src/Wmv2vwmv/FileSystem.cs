@@ -7,6 +7,8 @@ namespace Wmv2vwmv
 	/// </summary>
 	public static class FileSystem
 	{
+		#region 静的メソッド
+
 		/// <summary>
 		/// ユーザーのビデオフォルダーのパスを取得する
 		/// </summary>
@@ -15,5 +17,7 @@ namespace Wmv2vwmv
 		{
 			return Environment.GetFolderPath( Environment.SpecialFolder.MyVideos ) ;
 		}
+
+		#endregion
 	}
 }

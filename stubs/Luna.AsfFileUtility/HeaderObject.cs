@@ -11,6 +11,8 @@ namespace Luna.AsfFileUtility
 	/// </summary>
 	public class HeaderObject
 	{
+		#region 定数
+
 		/// <summary>
 		/// ASF Header Object の GUID
 		/// </summary>
@@ -20,6 +22,10 @@ namespace Luna.AsfFileUtility
 		/// オブジェクトヘッダー (GUID 16バイトとサイズ 8バイト) のバイト数
 		/// </summary>
 		private const int ObjectHeaderSize = 24 ;
+
+		#endregion
+
+		#region プロパティ
 
 		/// <summary>
 		/// 名前ごとの値
@@ -37,6 +43,10 @@ namespace Luna.AsfFileUtility
 				return this.Values.TryGetValue( name, out value ) ? value : null ;
 			}
 		}
+
+		#endregion
+
+		#region 静的メソッド
 
 		/// <summary>
 		/// ストリームの先頭にある ASF Header Object を読み、含まれるオブジェクトをファイルの順に返す
@@ -96,5 +106,7 @@ namespace Luna.AsfFileUtility
 			}
 			return new Guid( bytes ) ;
 		}
+
+		#endregion
 	}
 }
