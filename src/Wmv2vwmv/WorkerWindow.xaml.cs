@@ -47,7 +47,7 @@ namespace Wmv2vwmv
 		public int TotalTargetFile
 		{
 			// Derived rather than stored. Found files that are not the shop's are in neither
-			// count.
+			// count, but a file that cannot be opened counts as failed.
 			get { return this.TotalSucceededFile + this.TotalFailedFile ; }
 		}
 
@@ -216,8 +216,17 @@ namespace Wmv2vwmv
 
 			// Only this folder's files are listed here. Subfolders are covered by the recursion
 			// below.
-			string[] fns = Directory.GetFiles( directory, "*.wmv", SearchOption.TopDirectoryOnly ) ;
-			files.AddRange( fns ) ;
+			// A folder that cannot be listed, such as one without read permission, is skipped and
+			// the search goes on with the other folders.
+			try
+			{
+				string[] fns = Directory.GetFiles( directory, "*.wmv", SearchOption.TopDirectoryOnly ) ;
+				files.AddRange( fns ) ;
+			}
+			catch ( Exception /* ignore exception */ )
+			{
+				return ;
+			}
 
 			if ( this.worker.CancellationPending )
 			{
@@ -266,28 +275,37 @@ namespace Wmv2vwmv
 
 				bool converted = false ;
 				// ファイルストリームはここでしか使わないため、usingブロック内だけで使う
-				using ( FileStream fs = File.Open( file, FileMode.Open, FileAccess.Read, FileShare.Read ) )
+				// A file that cannot be opened, such as one locked by another process, counts as failed
+				// and the loop goes on with the next file.
+				try
 				{
-					try
+					using ( FileStream fs = File.Open( file, FileMode.Open, FileAccess.Read, FileShare.Read ) )
 					{
-						Luna.AsfFileUtility.HeaderObjects hds = Luna.AsfFileUtility.HeaderObject.GetHeaderObjects( fs, false, false ) ;
-						var rmh = hds.FindHeaderObject( typeof( Luna.AsfFileUtility.ExtendedContentEncryptionObject ) ) ;
-						if ( rmh != null )
+						try
 						{
-							string data = rmh["data"] as string ;
-							var hs = new RightsManagerHeader( data ) ;
-
-							// A plain substring test. Any license URL containing TargetDomain
-							// anywhere qualifies.
-							if ( hs.LicenseUrl != null && hs.LicenseUrl.Contains( this.TargetDomain ) )
+							Luna.AsfFileUtility.HeaderObjects hds = Luna.AsfFileUtility.HeaderObject.GetHeaderObjects( fs, false, false ) ;
+							var rmh = hds.FindHeaderObject( typeof( Luna.AsfFileUtility.ExtendedContentEncryptionObject ) ) ;
+							if ( rmh != null )
 							{
-								converted = true ;
+								string data = rmh["data"] as string ;
+								var hs = new RightsManagerHeader( data ) ;
+
+								// A plain substring test. Any license URL containing TargetDomain
+								// anywhere qualifies.
+								if ( hs.LicenseUrl != null && hs.LicenseUrl.Contains( this.TargetDomain ) )
+								{
+									converted = true ;
+								}
 							}
 						}
+						catch ( Exception /* ignore exception */ )
+						{
+						}
 					}
-					catch ( Exception /* ignore exception */ )
-					{
-					}
+				}
+				catch ( Exception /* ignore exception */ )
+				{
+					this.TotalFailedFile++ ;
 				}
 
 				// 拡張子変換の対象となるファイル
