@@ -284,15 +284,15 @@ namespace Wmv2vwmv
 						try
 						{
 							Luna.AsfFileUtility.HeaderObjects hds = Luna.AsfFileUtility.HeaderObject.GetHeaderObjects( fs, false, false ) ;
-							var rmh = hds.FindHeaderObject( typeof( Luna.AsfFileUtility.ExtendedContentEncryptionObject ) ) ;
-							if ( rmh != null )
+							var encryptionObject = hds.FindHeaderObject( typeof( Luna.AsfFileUtility.ExtendedContentEncryptionObject ) ) ;
+							if ( encryptionObject != null )
 							{
-								string data = rmh["data"] as string ;
-								var hs = new RightsManagerHeader( data ) ;
+								string data = encryptionObject["data"] as string ;
+								var header = new RightsManagerHeader( data ) ;
 
 								// A plain substring test. Any license URL containing TargetDomain
 								// anywhere qualifies.
-								if ( hs.LicenseUrl != null && hs.LicenseUrl.Contains( this.TargetDomain ) )
+								if ( header.LicenseUrl != null && header.LicenseUrl.Contains( this.TargetDomain ) )
 								{
 									converted = true ;
 								}

@@ -42,8 +42,8 @@ namespace Wmv2vwmv.Tests
 				using ( FileStream fs = File.Open( path, FileMode.Open, FileAccess.Read, FileShare.Read ) )
 				{
 					HeaderObjects hds = HeaderObject.GetHeaderObjects( fs, false, false ) ;
-					var rmh = hds.FindHeaderObject( typeof( ExtendedContentEncryptionObject ) ) ;
-					return rmh == null ? null : new RightsManagerHeader( rmh["data"] as string ).LicenseUrl ;
+					var encryptionObject = hds.FindHeaderObject( typeof( ExtendedContentEncryptionObject ) ) ;
+					return encryptionObject == null ? null : new RightsManagerHeader( encryptionObject["data"] as string ).LicenseUrl ;
 				}
 			}
 			finally
